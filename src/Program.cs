@@ -34,7 +34,7 @@ namespace ToyBoxPatcher
             {
                 infile = new FileStream(args[0], FileMode.Open, FileAccess.Read, FileShare.Read);
             }
-            catch (Exception error)
+            catch (Exception)
             {
                 Console.WriteLine("Could not read infile");
                 return;
@@ -69,7 +69,7 @@ namespace ToyBoxPatcher
                     // FileMode.Create replaces any existing file at this path.
                     outfile = new FileStream(args[1], FileMode.Create, FileAccess.ReadWrite);
                 }
-                catch (Exception error)
+                catch (Exception)
                 {
                     Console.WriteLine("Could not write outfile");
                     return;
